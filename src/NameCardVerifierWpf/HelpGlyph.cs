@@ -1,0 +1,10 @@
+using System.Windows;
+using System.Windows.Controls;
+using NameCardVerifierWpf.Localization;
+
+namespace NameCardVerifierWpf;
+
+/// <summary>
+/// None is the first member, so default(HelpGlyph) is None.
+/// </summary>
+internal enum HelpGlyph { None, PdfImport, ExcelImport, ExcelExport }

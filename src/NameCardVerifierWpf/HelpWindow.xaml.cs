@@ -1,0 +1,8 @@
+namespace NameCardVerifierWpf
+{
+    using System.Windows;
+
+    public partial class HelpWindow : Window
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Text.Json;
+using NameCardVerifier.Utils;
+
+namespace NameCardVerifierWpf;
+
+/// <summary>
+/// White is the first member, so default(ThemeKind) and zero map to White.
+/// </summary>
+public enum ThemeKind
+{
+    White,
+    Ivory,
+    Dark,
+}
