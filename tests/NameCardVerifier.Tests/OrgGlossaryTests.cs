@@ -1,0 +1,65 @@
+using NameCardVerifier.Models;
+using NameCardVerifier.Services;
+
+namespace NameCardVerifier.Tests;
+
+public class OrgGlossaryTests
+{
+    private static readonly OrgGlossary BuiltIn = OrgGlossary.Find("peltara")!;
+
+    private static CardSetResult Set(string front, string back) => new()
+    {
+        FrontCard = new CardResult { RawText = front },
+        BackCard = new CardResult { RawText = back },
+        IsPassed = true,
+    };
+
+    [Fact]
+    public void DepartmentAndTitleMatchTheGlossary()
+    {
+        var set = Set("홍길동\n운영지원처\n과장", "Gildong Hong\nManager\nGeneral Services Division");
+
+        Assert.False(BuiltIn.Apply(set));
+
+        Assert.Equal(["부서", "직급"], set.Items.Select(i => i.ItemName));
+        Assert.All(set.Items, i => Assert.Equal(CompareStatus.Match, i.Status));
+        Assert.Equal("과장 → Manager", set.Items[1].FormattedFrontValue);
+        Assert.True(set.IsPassed);
+    }
+
+    [Fact]
+    public void ManagerIsNotFoundInsideGeneralManager()
+    {
+        var set = Set("운영지원처\n과장", "General Manager\nGeneral Services Division");
+
+        Assert.True(BuiltIn.Apply(set));
+
+        var title = set.Items.Single(i => i.ItemName == "직급");
+        Assert.Equal(CompareStatus.Mismatch, title.Status);
+        Assert.Equal("General Manager", title.BackValue);
+        Assert.Equal("기대 영문: Manager", title.DiffDescription);
+        Assert.Equal(CompareStatus.Match, set.Items.Single(i => i.ItemName == "부서").Status);
+        Assert.False(set.IsPassed);
+    }
+
+    [Fact]
+    public void NeitherSideWithTheItemIsMissingAndPasses()
+    {
+        var set = Set("홍길동\n휴대폰 010-1234-5678", "Gildong Hong\nMobile +82 10-1234-5678");
+
+        Assert.False(BuiltIn.Apply(set));
+
+        Assert.All(set.Items, i => Assert.Equal(CompareStatus.Missing, i.Status));
+        Assert.True(set.IsPassed);
+    }
+
+    [Fact]
+    public void AddCompanyReturnsTheExistingCompanyForTheSameNameInAnotherCase()
+    {
+        var added = OrgGlossary.AddCompany("  Tentative Test Co ");
+
+        Assert.Same(added, OrgGlossary.AddCompany("tentative test co"));
+        Assert.Equal("TentativeTestCo", added.Id);
+        Assert.Same(BuiltIn, OrgGlossary.AddCompany("ZENBEVIO"));
+    }
+}
