@@ -104,7 +104,7 @@ namespace NameCardVerifierWpf
                                     "위쪽 숫자와 아래 로그에서 세트별 결과를 확인합니다."
                                 }
                             },
-                            new HelpBlock { Note = true, Body = "샘플 테스트는 시험용 명함 3세트를 만들어 바로 검수합니다. 실제 인쇄 파일을 검사하는 흐름을 미리 볼 때 사용합니다." }
+                            new HelpBlock { Note = true, Body = "샘플 테스트는 시험용 명함 4세트를 만들어 바로 검수합니다. 실제 인쇄 파일을 검사하는 흐름을 미리 볼 때 사용합니다." }
                         }
                     },
                     new HelpTopic
