@@ -24,7 +24,7 @@ namespace NameCardVerifierWpf
         /// </summary>
         private bool _suppressF2;
         private readonly ObservableCollection<PdfFileItem> _fileItems = new();
-        private readonly PdfCardVerifier _verifier = new();
+        private readonly PdfCardVerifier _verifier = new(WinRtOcrHelper.ExtractTextFromPdfPageAsync);
 
         public MainWindow()
         {
@@ -236,7 +236,7 @@ namespace NameCardVerifierWpf
             if (_fileItems.Count == 0) return;
 
             if (AppDialogWindow.Show(this, "모든 목록 삭제", $"등록된 {_fileItems.Count}개 파일을 목록에서 모두 삭제할까요?",
-                isConfirm: true, okText: "삭제", cancelText: "취소"))
+                yesNo: true, confirmText: "삭제", cancelText: "취소"))
             {
                 _fileItems.Clear();
                 UpdateFileListVisibility();
@@ -523,6 +523,21 @@ namespace NameCardVerifierWpf
                         });
                         flowDoc.Blocks.Add(setPara);
                         continue;
+                    }
+
+                    // The extraction-method line takes precedence, so the text-layer notice never
+                    // appears for a set in which either side used OCR.
+                    if (set.FrontCard.IsOcrExtracted || set.BackCard.IsOcrExtracted)
+                    {
+                        setPara.Inlines.Add(new Run($"    🔍 [인식 방식] 앞면: {set.FrontCard.ExtractionMethod} | 뒷면: {set.BackCard.ExtractionMethod}\n")
+                        {
+                            Foreground = ThemeBrushes.LogAccent,
+                            FontSize = 11.5
+                        });
+                    }
+                    else if (set.HasOutlineSuspect)
+                    {
+                        setPara.Inlines.Add(new Run("    ⚠️ [알림] 텍스트 레이어가 비어있거나 너무 적습니다.\n") { Foreground = ThemeBrushes.LogWarning });
                     }
 
                     foreach (var item in set.Items)

@@ -757,6 +757,22 @@ namespace NameCardVerifierWpf
             return null;
         }
 
+        /// <summary>
+        /// Walks up from the element to the first T, itself included: the visual tree, or the
+        /// logical tree past an element that is not a Visual, such as a Run in a cell's text. Null
+        /// when there is none.
+        /// </summary>
+        private static T? FindAncestor<T>(DependencyObject? element) where T : DependencyObject
+        {
+            while (element != null && element is not T)
+            {
+                element = element is Visual
+                    ? VisualTreeHelper.GetParent(element)
+                    : LogicalTreeHelper.GetParent(element);
+            }
+            return element as T;
+        }
+
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
             CommitGrid();
