@@ -18,6 +18,13 @@ public static class UpdateChecker
     public const string AppTitle = "명함 데이터 정합성 검수기";
     public const string HomepageDownloadUrl = "https://zaltetia.example/namecard-check.html";
 
+    /// <summary>
+    /// Host and port of the update server's history and download addresses. NAMECARD_UPDATE_HOST
+    /// points them elsewhere, for example 127.0.0.1:3099 for stubs/update-server.
+    /// </summary>
+    private static string UpdateHost =>
+        Environment.GetEnvironmentVariable("NAMECARD_UPDATE_HOST") is { Length: > 0 } host ? host : "203.0.113.10:3099";
+
     private static readonly HttpClient _httpClient = new HttpClient
     {
         Timeout = TimeSpan.FromSeconds(15)
@@ -60,7 +67,7 @@ public static class UpdateChecker
             {
                 try
                 {
-                    var fallbackUrl = "http://203.0.113.10:3099/api/NameCardVerifier/history";
+                    var fallbackUrl = $"http://{UpdateHost}/api/NameCardVerifier/history";
                     json = await _httpClient.GetStringAsync(fallbackUrl);
                 }
                 catch
@@ -133,7 +140,7 @@ public static class UpdateChecker
                 fileName = $"NameCardVerifier_v{latestVersion}.zip";
 
             if (string.IsNullOrEmpty(downloadUrl))
-                downloadUrl = $"http://203.0.113.10:3099/api/NameCardVerifier/download/{Uri.EscapeDataString(fileName)}";
+                downloadUrl = $"http://{UpdateHost}/api/NameCardVerifier/download/{Uri.EscapeDataString(fileName)}";
 
             bool hasUpdate = CompareVersions(latestVersion, CurrentVersion) > 0;
             var updaterExe = FindUpdaterExecutable();
