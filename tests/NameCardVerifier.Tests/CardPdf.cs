@@ -2,6 +2,9 @@ using System.Runtime.CompilerServices;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Writer;
 
+// OrgGlossary's company list is one static list that some tests change.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NameCardVerifier.Tests;
 
 /// <summary>Writes card-sized PDFs for the tests, with Debian's fonts-nanum for the Hangul.</summary>

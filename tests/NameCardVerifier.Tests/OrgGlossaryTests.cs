@@ -1,3 +1,4 @@
+using System.Text.Json;
 using NameCardVerifier.Models;
 using NameCardVerifier.Services;
 
@@ -61,5 +62,26 @@ public class OrgGlossaryTests
         Assert.Same(added, OrgGlossary.AddCompany("tentative test co"));
         Assert.Equal("TentativeTestCo", added.Id);
         Assert.Same(BuiltIn, OrgGlossary.AddCompany("ZENBEVIO"));
+    }
+
+    [Fact]
+    public void SaveWritesEveryRetainedCompanyToTheStore()
+    {
+        var store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NameCardVerifier", "org-glossary.json");
+        string[] SavedNames()
+        {
+            OrgGlossary.Save();
+            using var json = JsonDocument.Parse(File.ReadAllText(store));
+            return json.RootElement.GetProperty("Companies").EnumerateArray().Select(c => c.GetProperty("Name").GetString()!).ToArray();
+        }
+        var company = OrgGlossary.AddCompany("Saved Test Co");
+        company.ReplaceTerms([new OrgTerm { KoreanTitle = " 팀장 ", EnglishTitle = "Team Leader" }, new OrgTerm()]);
+
+        Assert.Contains("Saved Test Co", SavedNames());
+        Assert.Equal(("팀장", "Team Leader"), (Assert.Single(company.Terms).KoreanTitle, company.Terms[0].EnglishTitle));
+
+        OrgGlossary.RetainOnly(OrgGlossary.All.Where(c => c != company).ToList());
+        Assert.DoesNotContain("Saved Test Co", SavedNames());
+        Assert.Contains("zenbevio", SavedNames());
     }
 }
