@@ -24,20 +24,20 @@ public class PdfCardVerifier
     private const string OcrMethod = "OCR";
     private const string NoReaderMethod = "읽지 못함 (OCR 없음)";
 
+    private const string PhonePattern = @"\+?\d[\d \t().-]{5,}\d";
+    private const string EmailPattern = @"[A-Za-z0-9._%+-]+@[A-Za-z0-9-]+(?:\.[A-Za-z0-9-]+)+";
+
     /// <summary>
     /// The labels that cards print before each value, Korean on the front and English on the back.
     /// Longer labels come first, so "Mobile" is not read as "M" followed by "obile".
     /// </summary>
-    private static readonly (string Name, string Labels)[] Items =
+    private static readonly (string Name, Regex Labelled, bool IsEmail)[] Items =
     [
-        ("MOBILE", "휴대폰|Mobile|M"),
-        ("TEL", "전화|Tel|T"),
-        ("FAX", "팩스|Fax|F"),
-        ("EMAIL", "이메일|E-mail|Email|E"),
+        ("MOBILE", Labelled("휴대폰|Mobile|M", PhonePattern), false),
+        ("TEL", Labelled("전화|Tel|T", PhonePattern), false),
+        ("FAX", Labelled("팩스|Fax|F", PhonePattern), false),
+        ("EMAIL", Labelled("이메일|E-mail|Email|E", EmailPattern), true),
     ];
-
-    private const string PhonePattern = @"\+?\d[\d \t().-]{5,}\d";
-    private const string EmailPattern = @"[A-Za-z0-9._%+-]+@[A-Za-z0-9-]+(?:\.[A-Za-z0-9-]+)+";
 
     private readonly Func<string, int, Task<string>>? _ocr;
 
@@ -61,8 +61,9 @@ public class PdfCardVerifier
         {
             report.TotalPages = document.NumberOfPages;
             foreach (var page in document.GetPages())
-                cards.Add(await ReadPageAsync(pdfPath, page, report));
+                cards.Add(await ReadPageAsync(pdfPath, page));
         }
+        report.OutlineDetected = cards.Any(page => page.Card.DataKindLabel == OutlineLabel);
 
         for (var index = 0; index < cards.Count; index += 2)
         {
@@ -88,10 +89,10 @@ public class PdfCardVerifier
             set.HasOutlineSuspect |= cards[index + 1].Thin;
             var front = set.FrontCard.RawText ?? string.Empty;
             var back = set.BackCard.RawText ?? string.Empty;
-            foreach (var (name, labels) in Items)
-                set.Items.Add(name == "EMAIL"
-                    ? Compare(name, FindEmail(front, labels), FindEmail(back, labels), a => a.ToLowerInvariant())
-                    : Compare(name, FindPhone(front, labels), FindPhone(back, labels), PhoneDigits));
+            foreach (var (name, labelled, isEmail) in Items)
+                set.Items.Add(isEmail
+                    ? Compare(name, FindEmail(front, labelled), FindEmail(back, labelled), a => a.ToLowerInvariant())
+                    : Compare(name, FindPhone(front, labelled), FindPhone(back, labelled), PhoneDigits));
             set.IsPassed = set.Items.All(item => item.Status != CompareStatus.Mismatch);
 
             glossary?.Apply(set);
@@ -107,13 +108,12 @@ public class PdfCardVerifier
     /// Reads the text layer; a page without one is outlined and goes to the OCR function.
     /// Thin is true when what the page gives is empty or too short to hold a card.
     /// </summary>
-    private async Task<(CardResult Card, bool Thin)> ReadPageAsync(string pdfPath, Page page, VerificationReport report)
+    private async Task<(CardResult Card, bool Thin)> ReadPageAsync(string pdfPath, Page page)
     {
         var text = ReadTextLayer(page);
         if (text.Length > 0)
             return (new CardResult { RawText = text, DataKindLabel = TextLayerLabel, ExtractionMethod = TextLayerMethod }, IsThin(text));
 
-        report.OutlineDetected = true;
         var card = new CardResult { DataKindLabel = OutlineLabel, ExtractionMethod = NoReaderMethod };
         if (_ocr != null)
         {
@@ -154,16 +154,16 @@ public class PdfCardVerifier
     private static Regex Labelled(string labels, string value)
         => new($@"(?<![A-Za-z가-힣0-9])(?:{labels})(?![A-Za-z])[ \t]*[.:)]?[ \t]*(?<value>{value})", RegexOptions.IgnoreCase);
 
-    private static string? FindPhone(string text, string labels)
+    private static string? FindPhone(string text, Regex labelled)
     {
-        var match = Labelled(labels, PhonePattern).Match(text);
+        var match = labelled.Match(text);
         return match.Success ? match.Groups["value"].Value.Trim() : null;
     }
 
     /// <summary>An address with @ is the e-mail even without a label.</summary>
-    private static string? FindEmail(string text, string labels)
+    private static string? FindEmail(string text, Regex labelled)
     {
-        var match = Labelled(labels, EmailPattern).Match(text);
+        var match = labelled.Match(text);
         if (match.Success) return match.Groups["value"].Value;
         match = Regex.Match(text, EmailPattern);
         return match.Success ? match.Value : null;
