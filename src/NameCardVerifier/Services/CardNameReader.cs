@@ -9,11 +9,12 @@ namespace NameCardVerifier.Services;
 /// </summary>
 public static class CardNameReader
 {
+    /// <summary>The importer's titles, the executives and the front's labels.</summary>
     private static readonly HashSet<string> KoreanTitles =
     [
-        "회장", "부회장", "대표", "대표이사", "사장", "부사장", "전무", "상무", "이사", "원장", "부원장", "본부장",
-        "전문위원", "연구위원", "위원장", "센터장", "사무국장", "국장", "실장", "팀장", "처장", "부장", "차장",
-        "과장", "대리", "주임", "사원", "선임", "수석", "책임", "연구원", "휴대폰", "전화", "팩스", "이메일", "주소"
+        .. OrgTermImporter.KoreanTitles,
+        "회장", "부회장", "대표", "대표이사", "사장", "부사장", "전무", "상무", "이사", "연구원",
+        "휴대폰", "전화", "팩스", "이메일", "주소"
     ];
 
     /// <summary>Words that make an English line a title, department, company or label.</summary>
@@ -26,7 +27,6 @@ public static class CardNameReader
         "email", "e-mail", "www", "road", "street"
     ], StringComparer.OrdinalIgnoreCase);
 
-    private static readonly Regex KoreanDepartment = new(@"[가-힣]+(?:처|팀|실|본부|센터|국|단)$");
     private static readonly Regex KoreanWord = new(@"^[가-힣]{2,4}$");
     private static readonly Regex EnglishName = new(@"^[A-Z][A-Za-z'-]*(?: [A-Z][A-Za-z'-]*){1,3}$");
 
@@ -60,7 +60,7 @@ public static class CardNameReader
         var name = words.Count > 1 && words.All(word => word.Length == 1) ? string.Concat(words)
             : words.Count == 1 ? words[0]
             : null;
-        return name != null && KoreanWord.IsMatch(name) && !KoreanTitles.Contains(name) && !KoreanDepartment.IsMatch(name)
+        return name != null && KoreanWord.IsMatch(name) && !KoreanTitles.Contains(name) && !OrgTermImporter.KoreanDeptRegex.IsMatch(name)
             ? name
             : null;
     }

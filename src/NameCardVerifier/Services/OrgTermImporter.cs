@@ -10,7 +10,7 @@ public static class OrgTermImporter
     /// Matched by exact equality against slash-separated pieces, so the order of this list does not
     /// affect which title is found.
     /// </summary>
-    private static readonly string[] KoreanTitles =
+    internal static readonly string[] KoreanTitles =
     [
         "부원장", "본부장", "전문위원", "연구위원", "위원장", "센터장", "사무국장", "국장", "실장", "팀장",
         "처장", "부장", "차장", "과장", "대리", "주임", "사원", "선임", "수석", "책임", "원장"
@@ -27,7 +27,7 @@ public static class OrgTermImporter
         "Senior Manager", "Division Manager", "Manager", "Director", "President"
     ];
 
-    private static readonly Regex KoreanDeptRegex = new(@"^(?:[A-Za-z]{1,8})?[가-힣]{1,20}(?:처|팀|실|본부|센터|국|단)$", RegexOptions.Compiled);
+    internal static readonly Regex KoreanDeptRegex = new(@"^(?:[A-Za-z]{1,8})?[가-힣]{1,20}(?:처|팀|실|본부|센터|국|단)$", RegexOptions.Compiled);
     private static readonly Regex EnglishDeptHint = new(@"\b(division|team|office|departments?|management|planning|information|services|support|strategic|safety|health|legal|compliance|traceability|supply|demand|institution|transformation|innovation|livestock)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public static List<OrgTerm> Import(string pdfPath)
