@@ -47,9 +47,9 @@ while (true)
         }
         else if (isGet && path.StartsWith(DownloadPrefix, StringComparison.Ordinal)
                  && Uri.UnescapeDataString(path[DownloadPrefix.Length..]) is var fileName
-                 && releaseName.IsMatch(fileName) && File.Exists(Path.Combine(folder, fileName)))
+                 && releaseName.IsMatch(fileName) && Path.Combine(folder, fileName) is var zip && File.Exists(zip))
         {
-            Send(response, "application/zip", File.ReadAllBytes(Path.Combine(folder, fileName)));
+            Send(response, "application/zip", File.ReadAllBytes(zip));
         }
         else
         {
@@ -71,10 +71,11 @@ List<object> History()
         .Where(release => release.Match.Success)
         .Select(release => (release.File, Version: release.Match.Groups["version"].Value))
         .OrderByDescending(release => Version.Parse(release.Version.Contains('.') ? release.Version : release.Version + ".0"))
+        .Select(release => (release.File, release.Version, Notes: Path.ChangeExtension(release.File, ".txt")))
         .Select(release => (object)new
         {
             version = release.Version,
-            releaseNotes = File.Exists(Path.ChangeExtension(release.File, ".txt")) ? File.ReadAllText(Path.ChangeExtension(release.File, ".txt")) : "",
+            releaseNotes = File.Exists(release.Notes) ? File.ReadAllText(release.Notes) : "",
             fileName = Path.GetFileName(release.File),
             checksum = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(release.File))),
         })

@@ -40,23 +40,11 @@ public class OrgExcelGlossaryTests
     [Fact]
     public void HeaderUnderATitleLineWithOtherLabelsIsRead()
     {
-        var path = CardPdf.TempPath(".xlsx");
-        using (var workbook = new XLWorkbook())
-        {
-            var sheet = workbook.Worksheets.Add("목록");
-            sheet.Cell(1, 1).Value = "2026년 부서·직급 목록";
-            sheet.Cell(3, 1).Value = "Company";
-            sheet.Cell(3, 2).Value = "부서명";
-            sheet.Cell(3, 3).Value = "직급명";
-            sheet.Cell(3, 4).Value = "영문 부서명";
-            sheet.Cell(3, 5).Value = "영문 직급명";
-            sheet.Cell(4, 1).Value = "샘플회사";
-            sheet.Cell(4, 2).Value = "인사팀";
-            sheet.Cell(4, 3).Value = "대리";
-            sheet.Cell(4, 4).Value = "Human Resources Team";
-            sheet.Cell(4, 5).Value = "Assistant Manager";
-            workbook.SaveAs(path);
-        }
+        var path = Workbook(
+            ["2026년 부서·직급 목록"],
+            [],
+            ["Company", "부서명", "직급명", "영문 부서명", "영문 직급명"],
+            ["샘플회사", "인사팀", "대리", "Human Resources Team", "Assistant Manager"]);
 
         var entry = Assert.Single(OrgExcelGlossary.Read(path));
         Assert.Equal(("샘플회사", "인사팀", "대리", "Human Resources Team", "Assistant Manager"),
@@ -66,17 +54,21 @@ public class OrgExcelGlossaryTests
     [Fact]
     public void WorkbookWithoutAHeaderRowGivesNothing()
     {
-        var path = CardPdf.TempPath(".xlsx");
-        using (var workbook = new XLWorkbook())
-        {
-            var sheet = workbook.Worksheets.Add("Sheet1");
-            sheet.Cell(1, 1).Value = "운영지원처";
-            sheet.Cell(1, 2).Value = "과장";
-            sheet.Cell(2, 1).Value = "General Services Division";
-            sheet.Cell(2, 2).Value = "Manager";
-            workbook.SaveAs(path);
-        }
+        var path = Workbook(["운영지원처", "과장"], ["General Services Division", "Manager"]);
 
         Assert.Empty(OrgExcelGlossary.Read(path));
+    }
+
+    /// <summary>A one-sheet workbook, each array a row from the top, cells from column A.</summary>
+    private static string Workbook(params string[][] rows)
+    {
+        var path = CardPdf.TempPath(".xlsx");
+        using var workbook = new XLWorkbook();
+        var sheet = workbook.Worksheets.Add("Sheet1");
+        for (var row = 0; row < rows.Length; row++)
+            for (var column = 0; column < rows[row].Length; column++)
+                sheet.Cell(row + 1, column + 1).Value = rows[row][column];
+        workbook.SaveAs(path);
+        return path;
     }
 }
