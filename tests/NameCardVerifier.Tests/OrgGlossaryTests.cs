@@ -43,6 +43,18 @@ public class OrgGlossaryTests
         Assert.False(set.IsPassed);
     }
 
+    [Theory]
+    [InlineData("홍길동\n부원장", "Gildong Hong\nVice President")]
+    [InlineData("운영지원처\n과장", "General Services Division\nManager")]
+    public void TitleOnItsOwnLineMatches(string front, string back)
+    {
+        var set = Set(front, back);
+
+        Assert.False(BuiltIn.Apply(set));
+
+        Assert.Equal(CompareStatus.Match, set.Items.Single(i => i.ItemName == "직급").Status);
+    }
+
     [Fact]
     public void NeitherSideWithTheItemIsMissingAndPasses()
     {

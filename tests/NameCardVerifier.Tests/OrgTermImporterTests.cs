@@ -24,4 +24,14 @@ public class OrgTermImporterTests
 
         Assert.Equal(("Strategic Planning Division", "Senior Manager"), (term.EnglishDepartment, term.EnglishTitle));
     }
+
+    [Fact]
+    public void InstituteAboveADirectorIsItsDepartment()
+    {
+        var pdf = CardPdf.Write(["축산물품질평가원", "원장"]);
+
+        var term = Assert.Single(OrgTermImporter.Import(pdf));
+
+        Assert.Equal(("축산물품질평가원", "원장"), (term.KoreanDepartment, term.KoreanTitle));
+    }
 }

@@ -231,7 +231,10 @@ public sealed class OrgGlossary
         if (!string.IsNullOrEmpty(koreanTitle))
             expectedEn = Terms.FirstOrDefault(t => t.KoreanDepartment == (dept ?? string.Empty)
                                                     && t.KoreanTitle == koreanTitle)?.EnglishTitle ?? string.Empty;
-        var actualEn = FindEnglishPhrase(back, Terms.Select(t => t.EnglishTitle));
+        // Each line of the back is searched alone: joined, a department ending in "Division" and
+        // a "Manager" line below it would read as "Division Manager".
+        var actualEn = back.Split('\n').Select(line => FindEnglishPhrase(line, Terms.Select(t => t.EnglishTitle)))
+            .MaxBy(title => title?.Length ?? 0);
 
         var item = new CardItemCompareResult { ItemName = "직급" };
         if (string.IsNullOrEmpty(koreanTitle) && string.IsNullOrEmpty(actualEn))
@@ -326,7 +329,7 @@ public sealed class OrgGlossary
         new[]
         {
             // 부원장은 부서 없이 등록한다.
-            T(string.Empty, "부원장", string.Empty, "Vice & President"),
+            T(string.Empty, "부원장", string.Empty, "Vice President"),
             T("운영지원처", "처장", "General Services Division", "Division Manager"),
             T("운영지원처", "차장", "General Services Division", "Manager"),
             T("운영지원처", "과장", "General Services Division", "Manager"),

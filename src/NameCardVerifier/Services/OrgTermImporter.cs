@@ -27,7 +27,11 @@ public static class OrgTermImporter
         "Senior Manager", "Division Manager", "Manager", "Director", "President"
     ];
 
-    internal static readonly Regex KoreanDeptRegex = new(@"^(?:[A-Za-z]{1,8})?[가-힣]{1,20}(?:처|팀|실|본부|센터|국|단)$", RegexOptions.Compiled);
+    /// <summary>
+    /// A unit name, or an institute ending in 원 of four syllables or more, so that a person's name
+    /// such as 김지원 is not taken for an institute.
+    /// </summary>
+    internal static readonly Regex KoreanDeptRegex = new(@"^(?:[A-Za-z]{1,8})?(?:[가-힣]{1,20}(?:처|팀|실|본부|센터|국|단)|[가-힣]{3,20}원)$", RegexOptions.Compiled);
     private static readonly Regex EnglishDeptHint = new(@"\b(division|team|office|departments?|management|planning|information|services|support|strategic|safety|health|legal|compliance|traceability|supply|demand|institution|transformation|innovation|livestock)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public static List<OrgTerm> Import(string pdfPath)
@@ -181,7 +185,7 @@ public static class OrgTermImporter
                                                     || name.EndsWith("원", StringComparison.Ordinal))
                    ?? candidates[^1];
         // Every candidate already ends in a regex suffix, so this filter only passes over names
-        // ending in 본부.
+        // ending in 본부 or 원.
         return candidates.LastOrDefault(name =>
             name.EndsWith("처") || name.EndsWith("팀") || name.EndsWith("실") || name.EndsWith("센터") ||
             name.EndsWith("국") || name.EndsWith("단")) ?? candidates[^1];
