@@ -74,7 +74,7 @@ namespace NameCardVerifierWpf
 
         private async void BtnCheckUpdate_Click(object sender, RoutedEventArgs e)
         {
-            await UpdateChecker.CheckForUpdateAsync(this, silentIfLatest: true);
+            await UpdateChecker.CheckForUpdateAsync(this, silentIfLatest: false);
         }
     }
 }

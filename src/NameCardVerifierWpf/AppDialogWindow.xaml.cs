@@ -50,6 +50,11 @@ namespace NameCardVerifierWpf
             string confirmText = "확인",
             string cancelText = "닫기")
         {
+            // A call from another thread is handed to the application's thread, where the dialog
+            // and its owner live.
+            if (Application.Current?.Dispatcher is { } appDispatcher && !appDispatcher.CheckAccess())
+                return appDispatcher.Invoke(() => Show(owner, title, message, note, yesNo, confirmText, cancelText));
+
             var dialog = new AppDialogWindow(title, message, note, yesNo, confirmText, cancelText);
             // Without an explicit owner, the main window becomes the owner. The dialog centers on
             // the screen only when neither exists.

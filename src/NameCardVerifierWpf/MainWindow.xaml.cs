@@ -23,6 +23,10 @@ namespace NameCardVerifierWpf
         /// While it is true, F2 presses are swallowed without opening the viewer.
         /// </summary>
         private bool _suppressF2;
+        /// <summary>True while a verification run is going: start and clear-all stay disabled.</summary>
+        private bool _verifying;
+        /// <summary>The list index the run is on; removing a file at or before it moves it back one.</summary>
+        private int _verifyIndex;
         private readonly ObservableCollection<PdfFileItem> _fileItems = new();
         private readonly PdfCardVerifier _verifier = new(WinRtOcrHelper.ExtractTextFromPdfPageAsync);
 
@@ -215,9 +219,9 @@ namespace NameCardVerifierWpf
                 EmptyNoticePanel.Visibility = Visibility.Collapsed;
                 FileListBox.Visibility = Visibility.Visible;
                 TxtAddMoreHint.Visibility = Visibility.Visible;
-                BtnClearAllFiles.IsEnabled = true;
+                BtnClearAllFiles.IsEnabled = !_verifying;
                 BtnStartVerify.Content = count == 1 ? "🔍 검수 시작 (1개 파일)" : $"🔍 전체 검수 시작 ({count}개 파일)";
-                BtnStartVerify.IsEnabled = true;
+                BtnStartVerify.IsEnabled = !_verifying;
             }
         }
 
@@ -225,6 +229,7 @@ namespace NameCardVerifierWpf
         {
             if (sender is Button btn && btn.DataContext is PdfFileItem item)
             {
+                if (_verifying && _fileItems.IndexOf(item) <= _verifyIndex) _verifyIndex--;
                 _fileItems.Remove(item);
                 UpdateFileListVisibility();
                 TxtStatusBar.Text = $"'{item.FileName}' 파일이 목록에서 삭제되었습니다.";
@@ -259,6 +264,7 @@ namespace NameCardVerifierWpf
 
             // Start and clear-all stay disabled while awaiting, so a second run or a cleared list
             // cannot overlap this one. The finally block re-enables both.
+            _verifying = true;
             BtnStartVerify.IsEnabled = false;
             BtnClearAllFiles.IsEnabled = false;
             TxtLogStatus.Text = "검수 진행 중...";
@@ -278,14 +284,14 @@ namespace NameCardVerifierWpf
 
                 // Count is re-read on each pass, and the window stays usable during each await.
                 // Files added mid-run are therefore also checked in this same run.
-                for (int fi = 0; fi < _fileItems.Count; fi++)
+                for (_verifyIndex = 0; _verifyIndex < _fileItems.Count; _verifyIndex++)
                 {
-                    var item = _fileItems[fi];
+                    var item = _fileItems[_verifyIndex];
                     item.StatusText = "검수 중...";
                     item.StatusBrush = ThemeBrushes.StatusRunning;
                     // Hides the badge from an earlier run until this file's report sets a new one.
                     item.DataKindVisibility = Visibility.Collapsed;
-                    TxtStatusBar.Text = $"[{fi + 1}/{_fileItems.Count}] 검수 분석 중: {item.FileName}...";
+                    TxtStatusBar.Text = $"[{_verifyIndex + 1}/{_fileItems.Count}] 검수 분석 중: {item.FileName}...";
 
                     string pdfPath = item.FilePath;
 
@@ -325,6 +331,7 @@ namespace NameCardVerifierWpf
             }
             finally
             {
+                _verifying = false;
                 BtnStartVerify.IsEnabled = true;
                 BtnClearAllFiles.IsEnabled = true;
             }
@@ -332,6 +339,9 @@ namespace NameCardVerifierWpf
 
         private async void BtnSampleTest_Click(object sender, RoutedEventArgs e)
         {
+            // During a run the sample would be rewritten while it may be read, and a second run
+            // would start over the same list.
+            if (_verifying) return;
             try
             {
                 string samplesDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Samples");

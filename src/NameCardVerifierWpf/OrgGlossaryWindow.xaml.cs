@@ -701,7 +701,8 @@ namespace NameCardVerifierWpf
             // D E, and inserting at 2 gives B C A D E.
             int removedBefore = indexes.Count(index => index < dropIndex);
             int insertIndex = dropIndex - removedBefore;
-            if (contiguous && (insertIndex == indexes[0] || insertIndex == indexes[^1] + 1))
+            // A contiguous block dropped just before or just after itself stays where it is.
+            if (contiguous && (dropIndex == indexes[0] || dropIndex == indexes[^1] + 1))
             {
                 ReselectRows(ordered);
                 return;

@@ -1,24 +1,21 @@
-// Stand-in for the update server that UpdateChecker asks (not the real server): a small
-// HttpListener on 127.0.0.1:3099 that serves the release zips of one local folder.
+// Stand-in for the update server that UpdateChecker asks (not the real server): a small HTTPS
+// server (ASP.NET Core's Kestrel, with the .NET developer certificate) on localhost:3099 that
+// serves the release zips of one local folder.
 //
 //   GET /api/NameCardVerifier/history               the releases, newest first, as a JSON array of
 //                                                   { version, releaseNotes, fileName, checksum }
 //   GET /api/NameCardVerifier/download/{fileName}   that zip
-//   anything else                                   404
+//   any other path                                  404
 //
 // A release is a file NameCardVerifier_v{version}.zip in the folder; its checksum is the SHA-256
 // of the file in lower-case hex, its notes the text of NameCardVerifier_v{version}.txt if there
 // is one.
 //
+//   dotnet dev-certs https --trust
 //   dotnet run --project stubs/update-server -- <folder>
-using System.Net;
 using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 
-const string HistoryPath = "/api/NameCardVerifier/history";
-const string DownloadPrefix = "/api/NameCardVerifier/download/";
 var releaseName = new Regex(@"^NameCardVerifier_v(?<version>\d+(?:\.\d+){0,3})\.zip$");
 
 if (args.Length != 1 || !Directory.Exists(args[0]))
@@ -28,42 +25,17 @@ if (args.Length != 1 || !Directory.Exists(args[0]))
 }
 var folder = Path.GetFullPath(args[0]);
 
-using var listener = new HttpListener();
-listener.Prefixes.Add("http://127.0.0.1:3099/");
-listener.Start();
-Console.WriteLine($"Update server stand-in on http://127.0.0.1:3099/, releases from {folder}");
-
-while (true)
-{
-    var context = await listener.GetContextAsync();
-    var response = context.Response;
-    try
-    {
-        var path = context.Request.Url?.AbsolutePath ?? "";
-        var isGet = context.Request.HttpMethod == "GET";
-        if (isGet && path == HistoryPath)
-        {
-            Send(response, "application/json", Encoding.UTF8.GetBytes(JsonSerializer.Serialize(History())));
-        }
-        else if (isGet && path.StartsWith(DownloadPrefix, StringComparison.Ordinal)
-                 && Uri.UnescapeDataString(path[DownloadPrefix.Length..]) is var fileName
-                 && releaseName.IsMatch(fileName) && Path.Combine(folder, fileName) is var zip && File.Exists(zip))
-        {
-            Send(response, "application/zip", File.ReadAllBytes(zip));
-        }
-        else
-        {
-            response.StatusCode = 404;
-        }
-    }
-    catch (Exception exception)
-    {
-        Console.Error.WriteLine(exception.Message);
-        response.StatusCode = 500;
-    }
-    Console.WriteLine($"{context.Request.HttpMethod} {context.Request.Url?.AbsolutePath} {response.StatusCode}");
-    response.Close();
-}
+var builder = WebApplication.CreateBuilder();
+builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenLocalhost(3099, listen => listen.UseHttps()));
+var app = builder.Build();
+app.MapGet("/api/NameCardVerifier/history", () => Results.Json(History()));
+app.MapGet("/api/NameCardVerifier/download/{fileName}", (string fileName)
+    => releaseName.IsMatch(fileName) && Path.Combine(folder, fileName) is var zip && File.Exists(zip)
+        ? Results.File(zip, "application/zip")
+        : Results.NotFound());
+Console.WriteLine($"Update server stand-in on https://localhost:3099/, releases from {folder}");
+app.Run();
+return 0;
 
 List<object> History()
     => Directory.GetFiles(folder, "NameCardVerifier_v*.zip")
@@ -80,10 +52,3 @@ List<object> History()
             checksum = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(release.File))),
         })
         .ToList();
-
-static void Send(HttpListenerResponse response, string contentType, byte[] body)
-{
-    response.ContentType = contentType;
-    response.ContentLength64 = body.Length;
-    response.OutputStream.Write(body);
-}

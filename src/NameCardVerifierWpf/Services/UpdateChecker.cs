@@ -20,7 +20,7 @@ public static class UpdateChecker
 
     /// <summary>
     /// Host and port of the update server's history and download addresses. NAMECARD_UPDATE_HOST
-    /// points them elsewhere, for example 127.0.0.1:3099 for stubs/update-server.
+    /// points them elsewhere, for example localhost:3099 for stubs/update-server.
     /// </summary>
     private static string UpdateHost =>
         Environment.GetEnvironmentVariable("NAMECARD_UPDATE_HOST") is { Length: > 0 } host ? host : "203.0.113.10:3099";
@@ -67,12 +67,12 @@ public static class UpdateChecker
             {
                 try
                 {
-                    var fallbackUrl = $"http://{UpdateHost}/api/NameCardVerifier/history";
+                    var fallbackUrl = $"https://{UpdateHost}/api/NameCardVerifier/history";
                     json = await _httpClient.GetStringAsync(fallbackUrl);
                 }
                 catch
                 {
-                    var localFallback = "http://localhost:3099/api/NameCardVerifier/history";
+                    var localFallback = "https://localhost:3099/api/NameCardVerifier/history";
                     json = await _httpClient.GetStringAsync(localFallback);
                 }
             }
@@ -140,7 +140,7 @@ public static class UpdateChecker
                 fileName = $"NameCardVerifier_v{latestVersion}.zip";
 
             if (string.IsNullOrEmpty(downloadUrl))
-                downloadUrl = $"http://{UpdateHost}/api/NameCardVerifier/download/{Uri.EscapeDataString(fileName)}";
+                downloadUrl = $"https://{UpdateHost}/api/NameCardVerifier/download/{Uri.EscapeDataString(fileName)}";
 
             bool hasUpdate = CompareVersions(latestVersion, CurrentVersion) > 0;
             var updaterExe = FindUpdaterExecutable();
@@ -223,7 +223,8 @@ public static class UpdateChecker
                 actualChecksum = Convert.ToHexString(hash).ToLowerInvariant();
             }
 
-            if (!string.IsNullOrEmpty(expectedChecksum) && !actualChecksum.Equals(expectedChecksum.Trim().ToLowerInvariant(), StringComparison.OrdinalIgnoreCase))
+            // A package without a checksum from the server is refused like one that differs.
+            if (string.IsNullOrEmpty(expectedChecksum) || !actualChecksum.Equals(expectedChecksum.Trim().ToLowerInvariant(), StringComparison.OrdinalIgnoreCase))
             {
                 try { File.Delete(tempZipPath); } catch { }
                 AppDialogWindow.Show(owner,

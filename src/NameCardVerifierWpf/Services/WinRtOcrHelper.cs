@@ -22,7 +22,7 @@ namespace NameCardVerifierWpf.Services
             @"[a-zA-Z0-9_.+-]+@[a-zA-Z0-9-]+\.[a-zA-Z0-9-.]+",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex RecognizedAddressRegex = new Regex(
-            @"[A-Za-z0-9][A-Za-z0-9._+-]*@[A-Za-z0-9][A-Za-z0-9._+-]*",
+            @"[A-Za-z0-9][A-Za-z0-9._+-]*@[A-Za-z0-9-]+\.[A-Za-z0-9.-]+",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
         /// <summary>
         /// Tried in order for each suspicious word, stopping at the first crop that yields a full
@@ -122,14 +122,14 @@ namespace NameCardVerifierWpf.Services
                 }
 
                 var fullText = RepairOcrEmails(sb.ToString());
-                // This looser pattern needs no dot in the domain, so any "x@y" already counts as
-                // an address and skips both recovery steps.
+                // An address counts only with a dot in its domain, so one whose ending was cut off
+                // or whose dot was dropped goes on to both recovery steps.
                 if (!HasRecognizedAddress(fullText))
                 {
                     var brokenEmail = await RecoverBrokenEmailAsync(engine, pdfDoc, pageIndex, page.Size.Width, page.Size.Height,
                         bitmap.PixelWidth, bitmap.PixelHeight, result);
-                    if (!string.IsNullOrEmpty(brokenEmail))
-                        fullText = ReplaceBrokenEmailToken(fullText, result, brokenEmail);
+                    if (brokenEmail is { } recovered)
+                        fullText = ReplaceBrokenEmailToken(fullText, recovered.Word, recovered.Email);
                 }
 
                 if (HasRecognizedAddress(fullText)) return fullText;
@@ -153,10 +153,10 @@ namespace NameCardVerifierWpf.Services
 
                 return fullText;
             }
-            catch (Exception)
+            catch (Exception ex) when (ex is not InvalidOperationException)
             {
-                // Every failure ends here as an empty string, including the missing-engine
-                // exception above.
+                // Any other failure ends here as an empty string. The missing-engine exception
+                // above goes on to the caller, which shows its message.
                 return string.Empty;
             }
         }
@@ -171,7 +171,8 @@ namespace NameCardVerifierWpf.Services
                 "$1@$3");
         }
 
-        private static async Task<string?> RecoverBrokenEmailAsync(
+        /// <summary>The first address read from a crop, with the OCR word it was read for.</summary>
+        private static async Task<(string Email, string Word)?> RecoverBrokenEmailAsync(
             OcrEngine engine,
             PdfDocument pdfDoc,
             uint pageIndex,
@@ -212,7 +213,7 @@ namespace NameCardVerifierWpf.Services
 
                         var crop = await RecognizeSourceRectAsync(engine, pdfDoc, pageIndex, x, y, width, height, attempt.Width);
                         var match = EmailRegex.Match(RepairOcrEmails(crop));
-                        if (match.Success) return match.Value;
+                        if (match.Success) return (match.Value, word.Text);
                     }
                 }
             }
@@ -230,20 +231,13 @@ namespace NameCardVerifierWpf.Services
             return word.Contains('@') || Regex.IsMatch(word, @"\.(edu|com|net|org|kr|ac)\b", RegexOptions.IgnoreCase);
         }
 
-        private static string ReplaceBrokenEmailToken(string fullText, OcrResult ocrResult, string email)
+        private static string ReplaceBrokenEmailToken(string fullText, string brokenWord, string email)
         {
-            foreach (var line in ocrResult.Lines)
-            {
-                foreach (var word in line.Words)
-                {
-                    if (!LooksLikeBrokenEmail(word.Text)) continue;
-                    // The first ordinal occurrence anywhere in the text is replaced. The text has
-                    // already been through the '@' repair, so a token may no longer appear
-                    // verbatim; the address is then appended as its own E line.
-                    var index = fullText.IndexOf(word.Text, StringComparison.Ordinal);
-                    if (index >= 0) return fullText.Remove(index, word.Text.Length).Insert(index, email);
-                }
-            }
+            // The recovered word's first ordinal occurrence anywhere in the text is replaced. The
+            // text has already been through the '@' repair, so the word may no longer appear
+            // verbatim; the address is then appended as its own E line.
+            var index = fullText.IndexOf(brokenWord, StringComparison.Ordinal);
+            if (index >= 0) return fullText.Remove(index, brokenWord.Length).Insert(index, email);
 
             return fullText + "\nE " + email;
         }
