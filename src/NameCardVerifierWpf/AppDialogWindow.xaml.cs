@@ -64,14 +64,7 @@ namespace NameCardVerifierWpf
                     ? WindowStartupLocation.CenterOwner
                     : WindowStartupLocation.CenterScreen;
 
-            var accepted = false;
-            var dispatcher = dialog.Dispatcher;
-            if (dispatcher.CheckAccess())
-                accepted = dialog.ShowDialog() == true;
-            else
-                dispatcher.Invoke(() => accepted = dialog.ShowDialog() == true);
-
-            return accepted;
+            return dialog.ShowDialog() == true;
         }
 
         private void BtnConfirm_Click(object sender, RoutedEventArgs e)
