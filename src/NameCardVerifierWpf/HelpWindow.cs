@@ -1,17 +1,18 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace NameCardVerifierWpf
 {
-    // Instruction manual — the app's ⓘ button opens this "How to" window (separate from
-    // the PDF/checklist rule-order guide opened by the ℹ badge). Topics come straight from the
-    // shipped CSV rule book via HelpCatalog, so what's shown always matches the current
-    // checklist. Layout here uses theme tokens so the window follows the current theme.
+    // Instruction manual — the 사용 방법 menu item opens this "How to" window. Topics come from
+    // HelpCatalog's fixed texts. Layout here uses theme tokens so the window follows the current
+    // theme.
     public partial class HelpWindow : Window
     {
-        private readonly List<System.Windows.Controls.Primitives.ToggleButton> _topicButtons = new List<System.Windows.Controls.Primitives.ToggleButton>();
+        private readonly List<ToggleButton> _topicButtons = new List<ToggleButton>();
 
         public HelpWindow()
         {
@@ -43,7 +44,7 @@ namespace NameCardVerifierWpf
                 foreach (HelpTopic topic in section.Topics)
                 {
                     // Tag carries the topic so Select can find what to show from the button alone.
-                    System.Windows.Controls.Primitives.ToggleButton button = new System.Windows.Controls.Primitives.ToggleButton
+                    ToggleButton button = new ToggleButton
                     {
                         Content = topic.Title,
                         Tag = topic,
@@ -58,19 +59,19 @@ namespace NameCardVerifierWpf
 
         private void Topic_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.Primitives.ToggleButton button = sender as System.Windows.Controls.Primitives.ToggleButton;
+            ToggleButton button = sender as ToggleButton;
             if (button != null)
             {
                 Select(button);
             }
         }
 
-        private void Select(System.Windows.Controls.Primitives.ToggleButton button)
+        private void Select(ToggleButton button)
         {
             // Radio behaviour for ToggleButtons: clicking the already-selected topic toggles it
             // off before Click fires, and this loop sets it back on, so exactly one topic stays
             // checked.
-            foreach (System.Windows.Controls.Primitives.ToggleButton other in _topicButtons)
+            foreach (ToggleButton other in _topicButtons)
             {
                 other.IsChecked = ReferenceEquals(other, button);
             }
@@ -145,7 +146,7 @@ namespace NameCardVerifierWpf
             TextBlock paragraph = Paragraph(text, note);
             // When a block is both a note and a glyph row, the whole row goes inside the note
             // band, not just the text.
-            UIElement inner = glyph != HelpGlyph.None ? (UIElement)GlyphRow(glyph, paragraph) : paragraph;
+            UIElement inner = glyph != HelpGlyph.None ? GlyphRow(glyph, paragraph) : paragraph;
             if (!note)
             {
                 return inner;
@@ -206,10 +207,9 @@ namespace NameCardVerifierWpf
                     FontWeight = FontWeights.SemiBold,
                     Foreground = Brush("Theme.Accent"),
                     VerticalAlignment = step.Glyph == HelpGlyph.None ? VerticalAlignment.Top : VerticalAlignment.Center,
-                    Margin = new Thickness(0, step.Glyph == HelpGlyph.None ? 0 : 0, 0, 0)
+                    Margin = new Thickness(0)
                 });
                 UIElement content = Paragraph(step.Text, false);
-                ((TextBlock)content).VerticalAlignment = VerticalAlignment.Center;
                 if (step.Glyph != HelpGlyph.None)
                 {
                     content = GlyphRow(step.Glyph, content);
@@ -226,7 +226,7 @@ namespace NameCardVerifierWpf
         // matching arrow.
         private Button GlyphButton(HelpGlyph glyph)
         {
-            StackPanel inner = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+            StackPanel inner = new StackPanel { Orientation = Orientation.Horizontal };
             if (glyph == HelpGlyph.PdfImport)
             {
                 inner.Children.Add(new Border
@@ -251,7 +251,7 @@ namespace NameCardVerifierWpf
                     CornerRadius = new CornerRadius(3),
                     Background = new SolidColorBrush(Color.FromRgb(0x21, 0x73, 0x46)),
                     VerticalAlignment = VerticalAlignment.Center,
-                    Child = new TextBlock { Text = "X", FontSize = 11, FontWeight = FontWeights.Bold, Foreground = Brushes.White, HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, -1, 0, 0) }
+                    Child = new TextBlock { Text = "X", FontSize = 11, FontWeight = FontWeights.Bold, Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, -1, 0, 0) }
                 });
                 inner.Children.Add(Arrow(glyph == HelpGlyph.ExcelExport ? "←" : "→"));
             }
@@ -266,7 +266,7 @@ namespace NameCardVerifierWpf
                 IsHitTestVisible = false,
                 Focusable = false,
                 IsTabStop = false,
-                Cursor = System.Windows.Input.Cursors.Arrow
+                Cursor = Cursors.Arrow
             };
         }
 

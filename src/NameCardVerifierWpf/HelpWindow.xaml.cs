@@ -1,8 +1,0 @@
-namespace NameCardVerifierWpf
-{
-    using System.Windows;
-
-    public partial class HelpWindow : Window
-    {
-    }
-}
