@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
@@ -18,8 +19,8 @@ namespace NameCardVerifierWpf
             double ownerHeight = owner.ActualHeight > 0 ? owner.ActualHeight : owner.Height;
             // The window is 90% of the owner with a floor: a 1000-wide owner gives 900, a 700-wide
             // owner gives 720.
-            Width = System.Math.Max(720, ownerWidth * 0.90);
-            Height = System.Math.Max(520, ownerHeight * 0.90);
+            Width = Math.Max(720, ownerWidth * 0.90);
+            Height = Math.Max(520, ownerHeight * 0.90);
             RtbLog.Document = document;
             // Close on F2 like the main window's toggle, but never on the auto-repeat of an
             // F2 that is still held down from opening this window.

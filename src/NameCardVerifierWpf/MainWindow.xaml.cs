@@ -714,7 +714,7 @@ namespace NameCardVerifierWpf
             // The log is copied through a XAML round-trip instead of moving its blocks. This lets
             // the enlarged view be rescaled without touching RtbLog's own document.
             var range = new TextRange(source.ContentStart, source.ContentEnd);
-            using var ms = new System.IO.MemoryStream();
+            using var ms = new MemoryStream();
             range.Save(ms, DataFormats.Xaml);
             // The stream must be rewound after Save, or Load would start reading at the end and
             // get nothing.
@@ -776,7 +776,7 @@ namespace NameCardVerifierWpf
             {
                 // Clipboard.SetText can throw when another process holds the clipboard open, hence
                 // the catch.
-                System.Windows.Clipboard.SetText(range.Text);
+                Clipboard.SetText(range.Text);
                 AppDialogWindow.Show(this, "로그 복사", "검수 로그를 클립보드에 복사했습니다.");
             }
             catch (Exception ex)

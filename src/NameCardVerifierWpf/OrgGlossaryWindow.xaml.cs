@@ -741,10 +741,10 @@ namespace NameCardVerifierWpf
         /// </summary>
         private static ScrollViewer? FindScrollViewer(DependencyObject root)
         {
-            int count = System.Windows.Media.VisualTreeHelper.GetChildrenCount(root);
+            int count = VisualTreeHelper.GetChildrenCount(root);
             for (int i = 0; i < count; i++)
             {
-                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(root, i);
+                DependencyObject child = VisualTreeHelper.GetChild(root, i);
                 if (child is ScrollViewer viewer)
                 {
                     return viewer;

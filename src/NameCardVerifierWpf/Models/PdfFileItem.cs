@@ -17,10 +17,10 @@ public class PdfFileItem : INotifyPropertyChanged
     /// <summary>
     /// Slate-gray badge that goes with the initial waiting status text.
     /// </summary>
-    private Brush _statusBrush = new SolidColorBrush(System.Windows.Media.Color.FromRgb(100, 116, 139));
+    private Brush _statusBrush = new SolidColorBrush(Color.FromRgb(100, 116, 139));
     private string _dataKindText = string.Empty;
-    private Brush _dataKindBrush = System.Windows.Media.Brushes.Transparent;
-    private Brush _dataKindBackground = System.Windows.Media.Brushes.Transparent;
+    private Brush _dataKindBrush = Brushes.Transparent;
+    private Brush _dataKindBackground = Brushes.Transparent;
     /// <summary>
     /// Stays collapsed until a data kind is assigned, so an unclassified file shows no empty badge.
     /// </summary>

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Windows.Data.Pdf;
 using Windows.Foundation;
 using Windows.Globalization;
+using Windows.Graphics.Imaging;
 using Windows.Media.Ocr;
 using Windows.Storage;
 using Windows.Storage.Streams;
@@ -100,16 +101,16 @@ namespace NameCardVerifierWpf.Services
                 using var stream = new InMemoryRandomAccessStream();
                 await page.RenderToStreamAsync(stream, renderOptions);
 
-                var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(stream);
+                var decoder = await BitmapDecoder.CreateAsync(stream);
                 var bitmap = await decoder.GetSoftwareBitmapAsync();
 
                 // All three render paths convert to premultiplied Bgra8 before recognition, so the
                 // engine always gets the same pixel format.
-                if (bitmap.BitmapPixelFormat != Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied)
+                if (bitmap.BitmapPixelFormat != BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != BitmapAlphaMode.Premultiplied)
                 {
-                    bitmap = Windows.Graphics.Imaging.SoftwareBitmap.Convert(bitmap,
-                        Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8,
-                        Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied);
+                    bitmap = SoftwareBitmap.Convert(bitmap,
+                        BitmapPixelFormat.Bgra8,
+                        BitmapAlphaMode.Premultiplied);
                 }
                 var result = await engine.RecognizeAsync(bitmap);
                 if (result is null || result.Lines is null || result.Lines.Count == 0)
@@ -263,13 +264,13 @@ namespace NameCardVerifierWpf.Services
             using var stream = new InMemoryRandomAccessStream();
             await page.RenderToStreamAsync(stream, renderOptions);
 
-            var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(stream);
+            var decoder = await BitmapDecoder.CreateAsync(stream);
             var bitmap = await decoder.GetSoftwareBitmapAsync();
-            if (bitmap.BitmapPixelFormat != Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied)
+            if (bitmap.BitmapPixelFormat != BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != BitmapAlphaMode.Premultiplied)
             {
-                bitmap = Windows.Graphics.Imaging.SoftwareBitmap.Convert(bitmap,
-                    Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8,
-                    Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied);
+                bitmap = SoftwareBitmap.Convert(bitmap,
+                    BitmapPixelFormat.Bgra8,
+                    BitmapAlphaMode.Premultiplied);
             }
             var result = await engine.RecognizeAsync(bitmap);
             if (result?.Lines is null || result.Lines.Count == 0) return string.Empty;
@@ -323,14 +324,14 @@ namespace NameCardVerifierWpf.Services
             using var stream = new InMemoryRandomAccessStream();
             await page.RenderToStreamAsync(stream, renderOptions);
 
-            var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(stream);
+            var decoder = await BitmapDecoder.CreateAsync(stream);
             var bitmap = await decoder.GetSoftwareBitmapAsync();
 
-            if (bitmap.BitmapPixelFormat != Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied)
+            if (bitmap.BitmapPixelFormat != BitmapPixelFormat.Bgra8 || bitmap.BitmapAlphaMode != BitmapAlphaMode.Premultiplied)
             {
-                bitmap = Windows.Graphics.Imaging.SoftwareBitmap.Convert(bitmap,
-                    Windows.Graphics.Imaging.BitmapPixelFormat.Bgra8,
-                    Windows.Graphics.Imaging.BitmapAlphaMode.Premultiplied);
+                bitmap = SoftwareBitmap.Convert(bitmap,
+                    BitmapPixelFormat.Bgra8,
+                    BitmapAlphaMode.Premultiplied);
             }
 
             var result = await engine.RecognizeAsync(bitmap);
