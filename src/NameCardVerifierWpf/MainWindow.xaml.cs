@@ -293,11 +293,9 @@ namespace NameCardVerifierWpf
                     item.DataKindVisibility = Visibility.Collapsed;
                     TxtStatusBar.Text = $"[{_verifyIndex + 1}/{_fileItems.Count}] 검수 분석 중: {item.FileName}...";
 
-                    string pdfPath = item.FilePath;
-
                     // The company is read per file. Changing the selection or the checkbox during
                     // a run changes the glossary used for later files.
-                    VerificationReport report = await _verifier.AnalyzePdfAsync(pdfPath, SelectedOrgGlossary());
+                    VerificationReport report = await _verifier.AnalyzePdfAsync(item.FilePath, SelectedOrgGlossary());
 
                     item.Report = report;
 
@@ -501,8 +499,8 @@ namespace NameCardVerifierWpf
                 fileHeading.Inlines.Add(new Run($"   • 경로: {report.PdfPath}\n") { Foreground = ThemeBrushes.LogPath, FontSize = 11.5 });
                 fileHeading.Inlines.Add(new Run($"   • 페이지: {report.TotalPages}P (총 {report.TotalSets}세트: 정상 {report.PassedSets} / 오류 {report.FailedSets})\n") { Foreground = ThemeBrushes.LogDetail });
                 // The org line appears only when the report carries a non-empty label.
-                if (report.OrgCheckLabel is string orgLbl && !string.IsNullOrEmpty(orgLbl))
-                    fileHeading.Inlines.Add(new Run($"   • 부서·직급: {orgLbl} 목록으로 영문 확인\n")
+                if (!string.IsNullOrEmpty(report.OrgCheckLabel))
+                    fileHeading.Inlines.Add(new Run($"   • 부서·직급: {report.OrgCheckLabel} 목록으로 영문 확인\n")
                         { Foreground = ThemeBrushes.LogDetail });
                 fileHeading.Inlines.Add(new Run("----------------------------------------------------------------------------------------\n") { Foreground = ThemeBrushes.LogRule });
                 flowDoc.Blocks.Add(fileHeading);

@@ -107,10 +107,10 @@ public static class UpdateChecker
                 if (dataEl.TryGetProperty("checksum", out var c)) checksum = c.GetString() ?? string.Empty;
                 if (dataEl.TryGetProperty("downloadUrl", out var d))
                 {
-                    var tmp = d.GetString() ?? string.Empty;
-                    if (!string.IsNullOrEmpty(tmp))
+                    var givenUrl = d.GetString() ?? string.Empty;
+                    if (!string.IsNullOrEmpty(givenUrl))
                     {
-                        downloadUrl = tmp.StartsWith("http") ? tmp : "https://zaltetia.example" + tmp;
+                        downloadUrl = givenUrl.StartsWith("http") ? givenUrl : "https://zaltetia.example" + givenUrl;
                     }
                 }
             }
